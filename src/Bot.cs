@@ -50,21 +50,9 @@ public class Bot : MonoBehaviour
         manager = GameObject.FindGameObjectWithTag("Manager").GetComponent<GameManager>();
         canGasDamage = true;
 
-        nameTag.transform.GetChild(0).GetComponent<Text>().text = username;
-        nameTag.transform.LookAt(manager.localPlayer.transform);
-
-        CanvasGroup cg = nameTag.GetComponent<CanvasGroup>();
-
-        // Runs once in Start, so the tag fades by only one 6*deltaTime step. At 60 fps that is 0.1
-        // of the way towards 0 or 1.
-        if (Vector3.Distance(manager.localPlayer.transform.position, this.transform.position) > 10)
-            cg.alpha = Mathf.Lerp(cg.alpha, 0, 6 * Time.deltaTime);
-        else
-            cg.alpha = Mathf.Lerp(cg.alpha, 1, 6 * Time.deltaTime);
-
-        // This runs after the tag text was set on line 37, so the shown tag keeps the inspector
-        // username and not the generated one.
         GenerateUsername();
+
+        nameTag.transform.GetChild(0).GetComponent<Text>().text = username;
     }
 
     /// <summary>
@@ -160,6 +148,17 @@ public class Bot : MonoBehaviour
 
     void Update()
     {
+        nameTag.transform.LookAt(manager.localPlayer.transform);
+
+        CanvasGroup cg = nameTag.GetComponent<CanvasGroup>();
+
+        // Each frame the tag fades a 6*deltaTime step towards 0 beyond 10 units of the local
+        // player, or towards 1 within them.
+        if (Vector3.Distance(manager.localPlayer.transform.position, this.transform.position) > 10)
+            cg.alpha = Mathf.Lerp(cg.alpha, 0, 6 * Time.deltaTime);
+        else
+            cg.alpha = Mathf.Lerp(cg.alpha, 1, 6 * Time.deltaTime);
+
         if (manager.localGas != null && gas && canGasDamage)
             StartCoroutine(GasDamage());
     }

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using State = BotController.State;
 
@@ -32,6 +33,25 @@ public class BotTests
         Bot bot = SceneBuilder.Bot("Bot", position, items, weapons);
         bot.GetComponent<Parachute>().landed = true;
         return bot;
+    }
+
+    static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
+
+    [Fact]
+    public void NameTagShowsTheGeneratedNameFacesTheLocalPlayerAndFadesBeyond10Units()
+    {
+        Bot bot = Landed(new Vector3(0, 1, 0));
+        Transform tag = bot.nameTag.transform;
+        Transform player = manager.localPlayer.transform;
+        SceneBuilder.Run(1);
+        Assert.Matches(@"^Player\d{1,3}$", bot.username);
+        Assert.Equal(bot.username, tag.GetChild(0).GetComponent<Text>().text);
+        Assert.True(bot.nameTag.GetComponent<CanvasGroup>().alpha < 0.05f);
+
+        player.position = bot.transform.position + new Vector3(5, 0, 0);
+        SceneBuilder.Run(1);
+        Assert.True(bot.nameTag.GetComponent<CanvasGroup>().alpha > 0.95f);
+        Assert.True(Dot(tag.forward, (player.position - tag.position).normalized) > 0.99f);
     }
 
     [Fact]
@@ -182,8 +202,7 @@ public class BotTests
             Assert.Equal(state == State.Crouching ? 1 : 2, bot.GetComponent<CharacterController>().height, 1);
             Assert.True(controller.animator.GetBool("Grounded"));
         }
-        Vector3 toPlayer = (player.position - bot.transform.position).normalized;
-        Assert.True(bot.transform.forward.x * toPlayer.x + bot.transform.forward.z * toPlayer.z > 0.95f);
+        Assert.True(Dot(bot.transform.forward, (player.position - bot.transform.position).normalized) > 0.95f);
 
         player.position = bot.transform.position + new Vector3(0, 0, -70);
         SceneBuilder.Run(0.1f);
