@@ -168,9 +168,8 @@ public class BotController : MonoBehaviour
         }
         else if (!parachute.landed)
         {
-            // Only the x difference is checked, and it is signed, so forward glide continues only
-            // while the target lies more than 2 units along +x.
-            if (targetPosition.x - transform.position.x > 2)
+            // Glides forward while the target lies more than 2 units away on the ground plane (x and z).
+            if (new Vector3(targetPosition.x - transform.position.x, 0, targetPosition.z - transform.position.z).magnitude > 2)
             {
                 moveDirection = new Vector3(transform.forward.x, moveDirection.y, transform.forward.z);
                 moveDirection.x *= currentSpeed;

@@ -149,6 +149,21 @@ public class BotTests
     }
 
     [Fact]
+    public void ParachutingBotGlidesToALandingSpotNearTheTownTowardsMinusXAndLands()
+    {
+        SceneBuilder.Make("Town", "Town", Vector3.zero);
+        Bot bot = SceneBuilder.Bot("Bot", new Vector3(60, 100, 0), items);
+        Parachute parachute = bot.GetComponent<Parachute>();
+        for (int frame = 0; frame < 60 * 60 && !parachute.landed; frame++)
+            Engine.Frame(1 / 60f);
+
+        Assert.True(parachute.landed);
+        Assert.Equal(1, bot.transform.position.y, 3);
+        Assert.InRange(bot.transform.position.x, -53, 52);
+        Assert.InRange(bot.transform.position.z, -53, 52);
+    }
+
+    [Fact]
     public void UnarmedBotTakesTheClosestItemsUntilItHasAWeapon()
     {
         Bot bot = Landed(new Vector3(0, 1, 0), "Rifle");
