@@ -95,7 +95,7 @@ namespace UnityEngine
         /// <summary>From min to max, max excluded.</summary>
         public static int Range(int min, int max) => generator.Next(min, max);
 
-        /// <summary>From min to max.</summary>
-        public static float Range(float min, float max) => min + (max - min) * (float)generator.NextDouble();
+        /// <summary>From min to max, both included.</summary>
+        public static float Range(float min, float max) => min + (max - min) * (float)(generator.Next() / (double)(int.MaxValue - 1));
     }
 }
