@@ -86,7 +86,7 @@ namespace UnityEngine
     {
         internal bool started;
         List<(IEnumerator routine, float wake)> routines = new List<(IEnumerator, float)>();
-        List<(MethodInfo method, float next, float every)> invokes = new List<(MethodInfo, float, float)>();
+        List<(string method, float next, float every)> invokes = new List<(string, float, float)>();
 
         /// <summary>Runs the routine up to its first yield, then on from there once its WaitForSeconds is over.</summary>
         public void StartCoroutine(IEnumerator routine)
@@ -97,12 +97,11 @@ namespace UnityEngine
 
         /// <summary>Calls the method by name after time seconds, then every repeatRate seconds.</summary>
         public void InvokeRepeating(string methodName, float time, float repeatRate) =>
-            invokes.Add((Find(methodName), Time.time + time, repeatRate));
+            invokes.Add((methodName, Time.time + time, repeatRate));
 
-        internal void Call(string methodName) => Find(methodName)?.Invoke(this, BindingFlags.DoNotWrapExceptions, null, null, null);
-
-        MethodInfo Find(string methodName) =>
-            GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, System.Type.EmptyTypes);
+        internal void Call(string methodName) =>
+            GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, System.Type.EmptyTypes)
+                ?.Invoke(this, BindingFlags.DoNotWrapExceptions, null, null, null);
 
         internal void Tick()
         {
@@ -116,7 +115,7 @@ namespace UnityEngine
             {
                 if (invokes[i].next > Time.time)
                     continue;
-                invokes[i].method.Invoke(this, BindingFlags.DoNotWrapExceptions, null, null, null);
+                Call(invokes[i].method);
                 invokes[i] = (invokes[i].method, invokes[i].next + invokes[i].every, invokes[i].every);
             }
         }
@@ -126,7 +125,7 @@ namespace UnityEngine
             MonoBehaviour copy = (MonoBehaviour)base.Copy(owner);
             copy.started = false;
             copy.routines = new List<(IEnumerator, float)>();
-            copy.invokes = new List<(MethodInfo, float, float)>();
+            copy.invokes = new List<(string, float, float)>();
             return copy;
         }
     }
