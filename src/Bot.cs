@@ -56,8 +56,9 @@ public class Bot : MonoBehaviour
     }
 
     /// <summary>
-    /// There is no lower clamp, so health can go negative. Each hit that leaves health at 0 or
-    /// below spawns another body and calls Death again.
+    /// There is no lower clamp, so health can go negative. Only the hit that takes health from
+    /// above 0 to 0 or below spawns the body and calls Death, so later hits in that frame drop
+    /// nothing more.
     /// </summary>
     public void Damage(int damage, string bone, Vector3 direction, int force)
     {
@@ -68,7 +69,7 @@ public class Bot : MonoBehaviour
 
         // The body is spawned before Death destroys this object, while this transform's position
         // and rotation are still readable.
-        if (health <= 0)
+        if (health <= 0 && health + damage > 0)
         {
             DeadReplacement();
             Death();

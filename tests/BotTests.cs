@@ -69,9 +69,11 @@ public class BotTests
 
         Vector3 stood = bot.transform.position;
         bot.Damage(40, "Head", Vector3.zero, 0);
+        // A second hit in the same frame leaves no second body and no second drops.
+        bot.Damage(30, "Head", Vector3.zero, 0);
         SceneBuilder.Run(0.1f);
         Assert.True(!bot);
-        Assert.True(Vector3.Distance(stood, GameObject.FindGameObjectWithTag("Dead Body").transform.position) < 0.01f);
+        Assert.True(Vector3.Distance(stood, Assert.Single(GameObject.FindGameObjectsWithTag("Dead Body")).transform.position) < 0.01f);
         GameObject[] drops = GameObject.FindGameObjectsWithTag("Item").Where(i => i.transform.position.z < 100).ToArray();
         Assert.Equal(new[] { "Helmet", "Rifle" }, drops.Select(d => d.name).OrderBy(n => n));
         Assert.All(drops, d => Assert.True(Vector3.Distance(d.transform.position, stood - new Vector3(0, 0.9f, 0)) < 0.3f));
