@@ -228,17 +228,18 @@ public class BotController : MonoBehaviour
             spine.rotation = Quaternion.Lerp(spine.rotation, spineTargetDirection, Time.deltaTime * lookingSpeed);
         }
 
-        // Looting runs until a weapon is held. It needs at least one "Item"-tagged object, since
-        // closestItem is dereferenced.
+        // Looting runs until a weapon is held. With no "Item"-tagged object left, the bot keeps
+        // its last target.
         if (parachute.landed && !armed && !shooting)
         {
             FindClosestItem();
 
-            targetPosition = closestItem.transform.position;
+            if (closestItem != null)
+                targetPosition = closestItem.transform.position;
 
             // Pickup reach is 3 units. Items are consumed by Destroy, which takes effect at frame
             // end, so the following searches can still return the same object this frame.
-            if (Vector3.Distance(transform.position, closestItem.transform.position) < 3)
+            if (closestItem != null && Vector3.Distance(transform.position, closestItem.transform.position) < 3)
             {
                 Item item = closestItem.GetComponent<Item>();
 

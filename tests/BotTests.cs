@@ -178,6 +178,12 @@ public class BotTests
         BotWeapon rifle = bot.GetComponent<BotController>().weaponsManager.currentWeapon.GetComponent<BotWeapon>();
         Assert.Equal(("Rifle", 30, 90), (rifle.name, rifle.currentMagazine, rifle.totalBullets));
         Assert.Single(GameObject.FindGameObjectsWithTag("Item"));
+
+        // With no item left, an unarmed bot goes on moving.
+        Object.Destroy(GameObject.FindGameObjectWithTag("Item"));
+        Bot unarmed = Landed(new Vector3(10, 4, 0));
+        SceneBuilder.Run(1);
+        Assert.Equal(1, unarmed.transform.position.y, 3);
     }
 
     [Fact]
