@@ -132,11 +132,11 @@ public class BotController : MonoBehaviour
             {
                 if (canDirectionIfShooting)
                 {
-                    StartCoroutine(RandomDirection(Random.Range(1, 2)));
+                    StartCoroutine(RandomDirection(Random.Range(1f, 2f)));
 
                     // Picks a strafe direction at most once per RandomDirection window. Between
                     // picks, the previous direction is reused.
-                    randomMoveDirection = new Vector3(Random.Range(-1, 1), -1f, Random.Range(-1, 1)).normalized;
+                    randomMoveDirection = new Vector3(Random.Range(-1f, 1f), -1f, Random.Range(-1f, 1f)).normalized;
                 }
 
                 moveDirection = new Vector3(transform.forward.x, -1f, transform.forward.z);
@@ -164,7 +164,7 @@ public class BotController : MonoBehaviour
             // The stuck flag lasts for the UnStuck duration. While it is set, the random turn
             // below replaces facing the target.
             if (IsStuck() && !stuck)
-                StartCoroutine(UnStuck(Random.Range(1, 2)));
+                StartCoroutine(UnStuck(Random.Range(1f, 2f)));
         }
         else if (!parachute.landed)
         {

@@ -227,6 +227,17 @@ public class BotTests
         }
         Assert.True(Dot(bot.transform.forward, (player.position - bot.transform.position).normalized) > 0.95f);
 
+        // While shooting it strafes every way, not only towards -x and -z.
+        bool strafedTowardsPlus = false;
+        for (int frame = 0; frame < 60 * 15 && !strafedTowardsPlus; frame++)
+        {
+            Vector3 before = bot.transform.position;
+            bool shooting = bot.currentWeapon.shooting;
+            Engine.Frame(1 / 60f);
+            strafedTowardsPlus = shooting && (bot.transform.position.x > before.x + 1e-4f || bot.transform.position.z > before.z + 1e-4f);
+        }
+        Assert.True(strafedTowardsPlus);
+
         player.position = bot.transform.position + new Vector3(0, 0, -70);
         SceneBuilder.Run(0.1f);
         Assert.False(bot.currentWeapon.shooting);
