@@ -319,11 +319,12 @@ public class BotController : MonoBehaviour
         if (armed)
         {
             FindClosestPlayer();
-            // Requires at least one other "Player"-tagged object. The bot excludes itself, and
-            // with no other player closestPlayer is null.
-            targetPosition = closestPlayer.transform.position;
+            // The bot excludes itself. With no other player closestPlayer is null, and the bot
+            // keeps its target and does not shoot.
+            if (closestPlayer != null)
+                targetPosition = closestPlayer.transform.position;
 
-            float dist = Vector3.Distance(transform.position, closestPlayer.transform.position);
+            float dist = closestPlayer != null ? Vector3.Distance(transform.position, closestPlayer.transform.position) : Mathf.Infinity;
             float range = currentWeapon.range;
 
             // Stance rule by distance d and range r: from r/2 to r is crouching, from r/4 to r/2
