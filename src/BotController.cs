@@ -43,7 +43,7 @@ public class BotController : MonoBehaviour
     bool armed;
     bool stuck;
     bool shooting;
-    bool canRotateIfStuck;
+    bool canRotateIfStuck = true;
     bool canDirectionIfShooting = true;
     Vector3 stuckRotation;
 

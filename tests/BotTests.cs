@@ -249,14 +249,19 @@ public class BotTests
     }
 
     [Fact]
-    public void StuckBotTurnsAwayFromItsTargetForAWhile()
+    public void StuckBotsTurnAwayFromTheirTargetsForAWhile()
     {
-        Bot bot = Landed(new Vector3(0, 1, 0));
-        bot.transform.rotation = Quaternion.Euler(new Vector3(0, 90, 0));
-        Place(2, new Vector3(30, 0, 0));
-        SceneBuilder.Box(SceneBuilder.Make("Wall", "Untagged", new Vector3(1, 1, 0)), new Vector3(0.6f, 4, 4));
+        // Each faces its target at +x behind a wall just ahead. A bot's random heading may lie near
+        // +x by chance, but not all ten bots' headings.
+        Bot[] bots = Enumerable.Range(0, 10).Select(i => Landed(new Vector3(0, 1, i * 10))).ToArray();
+        foreach (Bot bot in bots)
+        {
+            bot.transform.rotation = Quaternion.Euler(new Vector3(0, 90, 0));
+            Place(2, new Vector3(30, 0, bot.transform.position.z));
+        }
+        SceneBuilder.Box(SceneBuilder.Make("Wall", "Untagged", new Vector3(1, 1, 45)), new Vector3(0.6f, 4, 100));
         SceneBuilder.Run(0.5f);
-        Assert.True(bot.transform.forward.x < 0.9f);
+        Assert.Contains(bots, bot => bot.transform.forward.x < 0.9f);
     }
 
     [Fact]
