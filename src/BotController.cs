@@ -364,9 +364,9 @@ public class BotController : MonoBehaviour
 
         // Keeps the bot inside the rectangle ±limit.x by ±limit.y on x and z. The clamp is applied
         // before this frame's move.
-        Vector3 pos2 = transform.position;
-        pos2 = new Vector3(Mathf.Clamp(pos2.x, -limit.x, limit.x), pos2.y, Mathf.Clamp(pos2.z, -limit.y, limit.y));
-        transform.position = pos2;
+        Vector3 position = transform.position;
+        position = new Vector3(Mathf.Clamp(position.x, -limit.x, limit.x), position.y, Mathf.Clamp(position.z, -limit.y, limit.y));
+        transform.position = position;
         // Gravity builds up in moveDirection.y across frames while airborne. The grounded branch
         // resets y to about -1, or -currentSpeed while shooting.
         moveDirection.y -= currentGravity * Time.deltaTime;
