@@ -139,9 +139,6 @@ public class BotController : MonoBehaviour
                     randomMoveDirection = new Vector3(Random.Range(-1f, 1f), -1f, Random.Range(-1f, 1f)).normalized;
                 }
 
-                moveDirection = new Vector3(transform.forward.x, -1f, transform.forward.z);
-                // This overwrites the forward vector from the line above, so while shooting the
-                // bot moves only along randomMoveDirection.
                 moveDirection = randomMoveDirection;
                 moveDirection *= currentSpeed;
             }
@@ -197,7 +194,7 @@ public class BotController : MonoBehaviour
             transform.rotation = Quaternion.Lerp(transform.rotation, targetDirection, Time.deltaTime * lookingSpeed);
 
             //Spine Rotation
-            Vector3 spineDirection = (targetPosition - transform.position);
+            Vector3 spineDirection;
 
             // When armed, the spine aims from the muzzle so bullets line up with the target and
             // not the body centre.
