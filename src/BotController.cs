@@ -365,7 +365,7 @@ public class BotController : MonoBehaviour
         position = new Vector3(Mathf.Clamp(position.x, -limit.x, limit.x), position.y, Mathf.Clamp(position.z, -limit.y, limit.y));
         transform.position = position;
         // Gravity builds up in moveDirection.y across frames while airborne. The grounded branch
-        // resets y to about -1, or -currentSpeed while shooting.
+        // resets y to -currentSpeed, or to part of it while shooting.
         moveDirection.y -= currentGravity * Time.deltaTime;
         // grounded comes from this frame's move collision flags and drives the next frame's logic.
         grounded = (controller.Move(moveDirection * Time.deltaTime) & CollisionFlags.Below) != 0;
